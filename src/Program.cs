@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace AirPlayLauncher
@@ -51,9 +52,9 @@ namespace AirPlayLauncher
                         selfTest = true;
                     }
                 }
-                // Every argument is forwarded unquoted and space-joined, including the self-test
-                // switch; the leading space separates them from the script call.
-                hostArgs = " " + string.Join(" ", args);
+                // Every argument is forwarded, including the self-test switch, each as one PowerShell
+                // argument; the leading space separates them from the script call.
+                hostArgs = " " + string.Join(" ", Array.ConvertAll(args, ToPowerShellArgument));
             }
 
             if (selfTest)
@@ -67,9 +68,9 @@ namespace AirPlayLauncher
                     // Run directly via powershell.exe for a visible console window
                     FileName  = "powershell.exe",
                     Arguments =
-                        "-NoProfile -ExecutionPolicy Bypass -Command \"& '" +
-                        script.Replace("'", "''") +
-                        "'" + hostArgs + "; exit $LASTEXITCODE\"",
+                        "-NoProfile -ExecutionPolicy Bypass -Command \"& " +
+                        ToPowerShellArgument(script) +
+                        hostArgs + "; exit $LASTEXITCODE\"",
                     UseShellExecute  = false,
                     CreateNoWindow   = false,
                 };
@@ -135,6 +136,17 @@ namespace AirPlayLauncher
                     MessageBoxIcon.Hand);
                 return 1;
             }
+        }
+
+        // Turns one argument into PowerShell command text: a parameter name such as -SelfTest stays
+        // bare so the script binds it, the rest becomes a single-quoted literal (PowerShell's single
+        // quotes doubled) whose double quotes are escaped for the command line.
+        private static string ToPowerShellArgument(string arg)
+        {
+            string name = Regex.Match(arg, @"^-\w+(:|\z)").Value;
+            if (name.Length > 0 && name.Length == arg.Length) return name;
+            string literal = Regex.Replace(arg.Substring(name.Length), "['\u2018\u2019\u201A\u201B]", "$0$0");
+            return name + "'" + Regex.Replace(literal, "(\\\\*)\"", "$1$1\\\"") + "'";
         }
     }
 }
