@@ -42,8 +42,7 @@ namespace AirPlayLauncher
             string hostArgs = string.Empty;
             if (args != null && args.Length > 0)
             {
-                int i;
-                for (i = 0; i < args.Length; i++)
+                for (int i = 0; i < args.Length; i++)
                 {
                     if (string.Equals(args[i], "-SelfTest", StringComparison.OrdinalIgnoreCase) ||
                         string.Equals(args[i], "--SelfTest", StringComparison.OrdinalIgnoreCase) ||
